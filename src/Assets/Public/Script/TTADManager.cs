@@ -33,6 +33,8 @@ public class TTADManager : MonoBehaviour
         { "刷新选择", 15 }
     };
 
+    public static class ReqType { public const int Treasure = 1; }
+
     private static TTADManager instance;
     public static TTADManager Instance
     {

@@ -1,0 +1,20 @@
+using System.Globalization;
+
+/// <summary>
+/// 金币显示单位：1000以下原样，以上保留一位小数加 K、M
+/// </summary>
+public static class Conversion
+{
+    public static string StringUnit(int count)
+    {
+        if (count < 1000)
+        {
+            return count.ToString();
+        }
+        if (count < 1000000)
+        {
+            return (count / 1000f).ToString("0.0", CultureInfo.InvariantCulture) + "K";
+        }
+        return (count / 1000000f).ToString("0.0", CultureInfo.InvariantCulture) + "M";
+    }
+}
