@@ -24,7 +24,14 @@ public static class Commands
                 {
                     return "can't tap " + arg + (button == null ? ": no active button there" : ": not interactable");
                 }
-                button.onClick.Invoke();
+                try
+                {
+                    button.onClick.Invoke();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e);
+                }
                 return "";
             case "key":
                 if (!Enum.TryParse(arg, out KeyCode key))

@@ -80,7 +80,14 @@ namespace UnityEngine
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy); } }
 
-        public void SetActive(bool value) { active = value; }
+        public void SetActive(bool value)
+        {
+            active = value;
+            foreach (MonoBehaviour b in Player.behaviours.Where(b => Player.started && !b.awoken && b.gameObject.activeInHierarchy).ToList())
+            {
+                b.RunAwake();
+            }
+        }
 
         public static GameObject Find(string name)
         {
@@ -338,7 +345,15 @@ namespace UnityEngine
         {
             MethodInfo info = GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                 null, args.Select(a => a.GetType()).ToArray(), null);
-            return info?.Invoke(this, args);
+            try
+            {
+                return info?.Invoke(this, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError(e.InnerException);
+                return null;
+            }
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -404,7 +419,16 @@ namespace UnityEngine
         internal void Step()
         {
             stepFrame = Time.frameCount;
-            if (!routine.MoveNext())
+            bool more = false;
+            try
+            {
+                more = routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+            if (!more)
             {
                 done = true;
                 return;
@@ -484,10 +508,6 @@ namespace UnityEngine
             Time.time += FrameTime;
             foreach (MonoBehaviour b in Live().Where(b => b.enabled))
             {
-                if (!b.awoken)
-                {
-                    b.RunAwake();
-                }
                 if (!b.startCalled)
                 {
                     b.startCalled = true;
