@@ -106,6 +106,7 @@ public static class Scene
         chat.photos = Sprites("photo", 3);
         chat.blurPhotos = Sprites("blurPhoto", 3);
         chat.barEase = Linear();
+        chat.chatType = "mainLevel";
 
         var mini = game.AddComponent<MiniManager>();
         mini.contentSprites = Sprites("guess", 3);

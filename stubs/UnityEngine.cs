@@ -875,9 +875,9 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
+            string proxy = Environment.GetEnvironmentVariable("http_proxy");
             request = Task.Run(async () =>
             {
-                string proxy = Environment.GetEnvironmentVariable("http_proxy");
                 var handler = new HttpClientHandler();
                 if (!string.IsNullOrEmpty(proxy))
                 {
