@@ -1,6 +1,9 @@
 // Drives the game as the example does: a fresh scene, typed commands, the printed log.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -58,6 +61,35 @@ public static class Game
     {
         Transform t = Commands.Find(path);
         return t != null && t.gameObject.activeInHierarchy;
+    }
+
+    /// <summary>Starts stubs/timeserver.py on a free port; the proxy address to point the game's HTTP at.</summary>
+    public static Process TimeServer(out string proxy)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Game.sln")))
+        {
+            root = Path.GetDirectoryName(root.TrimEnd('/'));
+        }
+        Process server = Process.Start("python3", Path.Combine(root, "stubs", "timeserver.py") + " " + port);
+        proxy = "http://127.0.0.1:" + port;
+        for (int i = 0; i < 100; i++)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", port).Dispose();
+                break;
+            }
+            catch (SocketException)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+        return server;
     }
 
     public const string Chat = "Canvas/Chat/ChatGo(Clone)";
