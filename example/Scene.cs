@@ -29,6 +29,12 @@ public static class Scene
         canvas.Find("TipPop");
         canvas.Find("LevelFriendsUnlockTipPoint/Text").GetComponent<Text>();
         canvas.Find("Main/friends/LevelFriendsUnlockTip/Text").GetComponent<Text>();
+        string[] buttons = { "startGame", "开始", "friends", "好友", "touxiang", "头像", "setting", "设置", "checkIn", "签到", "valentine", "情人节" };
+        for (int i = 0; i < buttons.Length; i += 2)
+        {
+            canvas.Find("Main/" + buttons[i] + "/Text").GetComponent<Text>().text = buttons[i + 1];
+        }
+        canvas.Find("Guide/hand/Text").GetComponent<Text>().text = "点这里";
         foreach (string screen in new[] { "Setting", "Friends", "Touxiang", "powerPop", "Settle", "valentinePop", "mask", "Guide", "checkInPop" })
         {
             canvas.Find(screen).gameObject.SetActive(false);
@@ -123,6 +129,11 @@ public static class Scene
         checkIn.checkInPop = canvas.Find("checkInPop").gameObject;
         checkIn.content = checkIn.checkInPop.transform.Find("content");
         checkIn.gettedGOs = Enumerable.Range(1, 7).Select(i => checkIn.content.Find("day" + i + "/getted").gameObject).ToArray();
+        for (int i = 1; i <= 7; i++)
+        {
+            checkIn.content.Find("day" + i + "/label").GetComponent<Text>().text = "第" + i + "天";
+            checkIn.content.Find("day" + i + "/today/Text").GetComponent<Text>().text = "领取";
+        }
 
         var flyGold = game.AddComponent<FlyGold>();
         flyGold.flyGold = Prefab("flyGold").transform;
