@@ -47,7 +47,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             T copy = Instantiate(original, parent);
-            Transform t = copy as Transform ?? (copy as GameObject)?.transform ?? ((Component)(Object)copy).transform;
+            Transform t = (copy as GameObject)?.transform ?? ((Component)(Object)copy).transform;
             t.position = position;
             t.rotation = rotation;
             return copy;
