@@ -97,7 +97,7 @@ public class MainLevelChatTests
         Assert.Equal("有空呀", root.LeftChild.Data);
         Assert.Equal("周末要加班_lie", root.RightChild.Data);
         Assert.Null(excel.levelContent[1].Root().RightChild);
-        Assert.Equal(new[] { 0, 1, 0, 2, 0, 0 }, excel.miniType.Select(t => t.Count));
+        Assert.Equal(new[] { 0, 1, 0, 2, 0, 0, 0 }, excel.miniType.Select(t => t.Count));
         Assert.Equal(new[] { 2, 3 }, excel.miniLevel[3]);
         Assert.Equal(new[] { 1, 2, 3 }, excel.guessContent);
         Assert.Equal("苹果_success", excel.answer1[0]);

@@ -87,6 +87,16 @@ public class SettleSuccessTests
     }
 
     [Fact]
+    public void LevelFriendOfferedPastTheLastLevelStillOpensTheirChat()
+    {
+        Game.Start("level", 7, "levelPassCount", 1);
+        Play("Alpha3", "Alpha1");
+        Game.Do("tap Canvas/Settle/Success/friendCell/btn/unlock", "wait 3");
+        Assert.Contains("nameBg/name: 小黑", Game.Show(Game.Chat));
+        Assert.DoesNotContain("Exception", Game.Log);
+    }
+
+    [Fact]
     public void RatingDialogOpensOnlyAfterLevelsTwoFiveAndTen()
     {
         foreach (int level in new[] { 1, 2, 4, 5 })
