@@ -114,7 +114,7 @@ public class FriendsTests
         Game.Do("tap Canvas/Guide");
         Assert.True(Game.Active("Canvas/Friends"));
         Assert.True(Game.Active(Bingbing + "/guideMask"));
-        Game.Do("tap Canvas/Guide", "tap " + Bingbing + "/guideMask/Button", "wait 5");
+        Game.Do("tap Canvas/Guide", "wait 5");
         Assert.Equal(1, PlayerPrefs.GetInt("unlock_冰冰"));
         Assert.Contains("nameBg/name: 冰冰", Game.Show(Game.Chat));
     }

@@ -27,7 +27,7 @@ public class GuideManager : MonoBehaviour
         {
             SettingManager.Instance.ButtonClickHaptic();
             guide.gameObject.SetActive(false);
-            Button targetButton = target.GetComponentInParent<Button>();
+            Button targetButton = target.GetComponentInParent<Button>() ?? target.GetComponentInChildren<Button>();
             if (targetButton != null)
             {
                 targetButton.onClick.Invoke();
