@@ -34,6 +34,16 @@ public class ValentineTests
     }
 
     [Fact]
+    public void LeavingALevelByBackGivesThePowerBack()
+    {
+        Game.Start();
+        Game.Do("tap Canvas/Main/valentine", "tap Canvas/valentinePop/start", "wait 1");
+        Assert.Equal(86, PlayerPrefs.GetInt("power"));
+        Game.Do("tap " + Game.Chat + "/nameBg/back", "wait 2");
+        Assert.Contains("Canvas/Main/power/count: 100%", Game.Show("Canvas/Main"));
+    }
+
+    [Fact]
     public void KeySDrawsTheNextStep()
     {
         Game.Start();

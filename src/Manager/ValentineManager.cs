@@ -79,6 +79,7 @@ public class ValentineManager : MonoBehaviour
             PowerManager.Instance.OpenPowerPop();
             return;
         }
+        MainManager.Instance.couldReturnPower = true;
         valentinePop.gameObject.SetActive(false);
         ChatManager.Instance.StartGameValentine();
     }
