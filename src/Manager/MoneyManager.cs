@@ -36,7 +36,9 @@ public class MoneyManager : MonoBehaviour
     {
         string money = Conversion.StringUnit(PlayerPrefs.GetInt("money", 0));
         Transform canvas = GameObject.Find("Canvas").transform;
-        canvas.Find("Main").Find("gold").Find("count").GetComponent<Text>().text = money;
-        canvas.Find("Friends").Find("gold").Find("count").GetComponent<Text>().text = money;
+        foreach (string screen in new[] { "Main", "Friends", "Touxiang", "Settle" })
+        {
+            canvas.Find(screen).Find("gold").Find("count").GetComponent<Text>().text = money;
+        }
     }
 }
