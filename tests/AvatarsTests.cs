@@ -52,6 +52,15 @@ public class AvatarsTests
     }
 
     [Fact]
+    public void FreeAvatarIsBoughtBelowZeroGold()
+    {
+        Game.Start("money", -20);
+        Game.Do("tap Canvas/Main/touxiang", "tap " + Pages + "/Buy", "wait 3");
+        Assert.Single(UnlockedGold());
+        Assert.Equal(-20, PlayerPrefs.GetInt("money"));
+    }
+
+    [Fact]
     public void BuyingWhenAllGoldAvatarsAreUnlockedIsRefused()
     {
         Game.Start(Enumerable.Range(1, 9).SelectMany(i => new object[] { "unlockTouxiang1_" + i, 1 }).Concat(new object[] { "money", 500 }).ToArray());

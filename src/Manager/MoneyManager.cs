@@ -23,7 +23,7 @@ public class MoneyManager : MonoBehaviour
     public bool UseMoney(int count)
     {
         int money = PlayerPrefs.GetInt("money", 0);
-        if (count > money)
+        if (count > 0 && count > money)
         {
             return false;
         }
