@@ -11,7 +11,7 @@ public static class Conversion
         {
             return count.ToString();
         }
-        if (count < 1000000)
+        if (count < 999950) // 从 999950 起一位小数的 K 会显示成 1000.0K，改用 M
         {
             return (count / 1000f).ToString("0.0", CultureInfo.InvariantCulture) + "K";
         }
