@@ -934,7 +934,7 @@ namespace UnityEngine
         public T CallStatic<T>(string methodName, params object[] args)
         {
             Console.WriteLine("[Android] " + className + "." + methodName);
-            return default;
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className) : default;
         }
     }
 }
