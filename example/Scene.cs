@@ -29,10 +29,12 @@ public static class Scene
         canvas.Find("TipPop");
         canvas.Find("LevelFriendsUnlockTipPoint/Text").GetComponent<Text>();
         canvas.Find("Main/friends/LevelFriendsUnlockTip/Text").GetComponent<Text>();
-        string[] buttons = { "startGame", "开始", "friends", "好友", "touxiang", "头像", "setting", "设置", "checkIn", "签到", "valentine", "情人节" };
+        string[] buttons = { "Main/startGame", "开始", "Main/friends", "好友", "Main/touxiang", "头像", "Main/setting", "设置", "Main/checkIn", "签到",
+            "Main/valentine", "情人节", "Setting/content/music/open", "音乐 开", "Setting/content/music/close", "音乐 关", "Setting/content/haptic/open", "震动 开",
+            "Setting/content/haptic/close", "震动 关", "Setting/content/yinsi", "隐私政策", "Setting/content/tiaokuan", "用户协议", "Setting/content/back", "返回" };
         for (int i = 0; i < buttons.Length; i += 2)
         {
-            canvas.Find("Main/" + buttons[i] + "/Text").GetComponent<Text>().text = buttons[i + 1];
+            canvas.Find(buttons[i] + "/Text").GetComponent<Text>().text = buttons[i + 1];
         }
         canvas.Find("Guide/hand/Text").GetComponent<Text>().text = "点这里";
         foreach (string screen in new[] { "Setting", "Friends", "Touxiang", "powerPop", "Settle", "valentinePop", "mask", "Guide", "checkInPop" })
