@@ -49,7 +49,7 @@ public class SettleSuccessTests
     [Theory]
     [InlineData("claim")]
     [InlineData("back")]
-    public void FullBarOffersTheLevelAvatarAdUnlocksItSkipMovesOn(string button)
+    public void FullBarOffersTheLevelAvatarAdUnlocksItBothMoveOnByOne(string button)
     {
         Game.Start();
         PlayerPrefs.SetFloat("settlePercent", 0.9f);
@@ -66,8 +66,8 @@ public class SettleSuccessTests
         else
         {
             Assert.Equal(0, PlayerPrefs.GetInt("unlockTouxiang3_1"));
-            Assert.Equal(2, PlayerPrefs.GetInt("settleTouxiangIndex"));
         }
+        Assert.Equal(2, PlayerPrefs.GetInt("settleTouxiangIndex"));
         Assert.Equal(0f, PlayerPrefs.GetFloat("settlePercent"));
         Assert.Equal(2, PlayerPrefs.GetInt("level"));
     }

@@ -164,9 +164,9 @@ public class SettleManager : MonoBehaviour
                     TTADManager.Instance.RewardFinish += ()=>
                     {
                         TTADManager.Instance.AdShowEnd(1, "解锁关卡头像", "", "success");
+                        int pp = GetSettleTouxiangIndex() + 1;
                         TouxiangManager.Instance.UnlockLevelTouxiang(GetSettleTouxiangIndex());
                         ShowUnlockFinish();
-                        int pp = GetSettleTouxiangIndex() + 1;
                         if (pp > 9) { pp = 1; }
                         PlayerPrefs.SetInt("settleTouxiangIndex", pp);
                     };
