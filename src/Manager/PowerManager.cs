@@ -359,7 +359,7 @@ public class PowerManager : MonoBehaviour
             time++;
             power = PlayerPrefs.GetInt("power", 100);
             curTime = (100 - power) * 60 - time;
-            if (time >= 60)
+            if (time >= 60 && power < 100)
             {
                 time = 0;
                 power++;
