@@ -120,6 +120,16 @@ public class FriendsTests
     }
 
     [Fact]
+    public void FriendTakenFromTheSettleOfferIsShownAsAFriendEvenWhenHerChatFails()
+    {
+        Game.Start("levelPassCount", 1);
+        SettleSuccessTests.Play("Alpha1");
+        Game.Do("tap Canvas/Settle/Success/friendCell/btn/unlock", "wait 6", "key Alpha2", "wait 10");
+        Assert.True(Game.Active(Xiaohei + "/btn/chat"));
+        Assert.False(Game.Active(Xiaohei + "/btn/unlock"));
+    }
+
+    [Fact]
     public void LevelFriendsTakeTurnsAndSkipFinishedOnes()
     {
         Game.Start();

@@ -261,7 +261,7 @@ public class SettleManager : MonoBehaviour
                         }
                         else
                         {
-                            PlayerPrefs.SetInt("unlock_" + fName, 1);
+                            FriendsManager.Instance.UnlockFriends(fName);
                         }
                     };
                     if (PlayerPrefs.GetInt("noAd", 1) == 2)

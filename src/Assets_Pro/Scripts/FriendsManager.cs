@@ -343,7 +343,7 @@ public class FriendsManager : MonoBehaviour
         }
     }
 
-    void UnlockFriends(string name)
+    public void UnlockFriends(string name)
     {
         PlayerPrefs.SetInt("unlock_"+name, 1);
         UpdateFriends(name);
