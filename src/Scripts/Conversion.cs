@@ -15,6 +15,6 @@ public static class Conversion
         {
             return (count / 1000f).ToString("0.0", CultureInfo.InvariantCulture) + "K";
         }
-        return (count / 1000000f).ToString("0.0", CultureInfo.InvariantCulture) + "M";
+        return (System.Math.Max(count, 1000000) / 100000 / 10f).ToString("0.0", CultureInfo.InvariantCulture) + "M"; // M 之后没有单位，截到一位小数，不显示 1000.0M
     }
 }
