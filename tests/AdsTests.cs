@@ -23,6 +23,17 @@ public class AdsTests
     }
 
     [Fact]
+    public void AdTappedWhileTheNextOneLoadsIsRefusedAndTheMusicPlaysOn()
+    {
+        Game.Start("power", 5, "powerGuide", 1, "FreePower", 0, "treasureFillCount", 5);
+        Game.Do("wait 1", "tap Canvas/Main/power/bg", AdBtn, "wait 0.13", "tap Canvas/Main/Treasure/reward/open");
+        Assert.Contains("广告未准备好", Game.Show("Canvas/TipPop"));
+        Game.Do("wait 1");
+        Assert.True(AudioManager.Instance.bgm.isPlaying);
+        Assert.Equal(5, PlayerPrefs.GetInt("treasureFillCount"));
+    }
+
+    [Fact]
     public void InterstitialAfterThreeRunsAndAMinute()
     {
         string[] replay = { "tap Canvas/Main/map/1", "wait 5", "key Alpha1", "wait 10" };

@@ -278,6 +278,7 @@ public class TTADManager : MonoBehaviour
         LoadFullScreenVideoAd();
         FullError = null;
         inFullAd = false;
+        AudioManager.Instance.UpdateBgm();
     }
 
     public void AdShowError()
@@ -744,6 +745,7 @@ public class TTADManager : MonoBehaviour
         Debug.Log("onVideoError");
         DisposeAds();
         instance.AdShowError();
+        instance.ExRewardFinish();
     }
 
     /// <summary>
@@ -853,6 +855,7 @@ public class TTADManager : MonoBehaviour
 
         _mediationRewardVideoAd.showRewardVideoAd();
         inAd = true;
+        couldShow = false;
     }
 
     public void DisposeAds()
