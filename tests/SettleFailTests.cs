@@ -29,6 +29,7 @@ public class SettleFailTests
         Game.Start("money", money);
         SettleSuccessTests.Play("Alpha2");
         Assert.Equal(86, PlayerPrefs.GetInt("power"));
+        Assert.Equal(money >= 20 ? money - 20 : money, PlayerPrefs.GetInt("money"));
         Game.Do("tap Canvas/Settle/Fail/claim", "wait 0.5");
         string settle = Game.Show("Canvas/Settle/Fail");
         Assert.Contains("Fail/reward/-: " + sign, settle);

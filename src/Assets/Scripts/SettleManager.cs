@@ -207,7 +207,7 @@ public class SettleManager : MonoBehaviour
                 SettingManager.Instance.ButtonClickHaptic();
                 GoNext();
                 touxiangFill.DOKill();
-                touxiangFill.transform.localEulerAngles = Vector3.one;
+                touxiangFill.transform.localEulerAngles = Vector3.zero;
             }
         );
     }
@@ -475,7 +475,7 @@ public class SettleManager : MonoBehaviour
                     countPower.text = deductPower + "%";
                     signPower.text = "+";
 
-                    claimBtn.DOKill();
+                    claimBtn.transform.DOKill();
                     claimBtn.transform.localScale = Vector3.one;
                     claimBtn.gameObject.SetActive(false);
                     backBtn.gameObject.SetActive(false);
@@ -492,7 +492,10 @@ public class SettleManager : MonoBehaviour
             }
         }
         );
-        PlayerPrefs.SetInt("money", PlayerPrefs.GetInt("money", 0) - deduct);
+        if (moneyEnough)
+        {
+            PlayerPrefs.SetInt("money", PlayerPrefs.GetInt("money", 0) - deduct);
+        }
 
         backBtn.onClick.RemoveAllListeners();
         backBtn.onClick.AddListener(
@@ -513,7 +516,10 @@ public class SettleManager : MonoBehaviour
         () =>
         {
             backBtn.onClick.Invoke();
-            MoneyManager.Instance.GetMoney(deduct);
+            if (moneyEnough)
+            {
+                MoneyManager.Instance.GetMoney(deduct);
+            }
         }
         );
 
