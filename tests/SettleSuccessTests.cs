@@ -54,6 +54,7 @@ public class SettleSuccessTests
         Game.Start();
         PlayerPrefs.SetFloat("settlePercent", 0.9f);
         Game.Restart();
+        Commands.Find("Canvas/Touxiang/Scroll View/Viewport/Content/3/1").localPosition = new Vector3(200, 300, 0);
         Play("Alpha1");
         Assert.True(Game.Active("Canvas/Settle/Success/unlock"));
         Assert.False(Game.Active("Canvas/Settle/Success/pointer"));
@@ -61,6 +62,7 @@ public class SettleSuccessTests
         if (button == "claim")
         {
             Assert.Equal(1, PlayerPrefs.GetInt("unlockTouxiang3_1"));
+            Assert.Equal(new Vector3(200, 300, 0), Commands.Find("Canvas/Touxiang/Scroll View/Viewport/Content/buySelectedBg").position);
             Game.Do("tap Canvas/Settle/Success/unlockFinish/claim", "wait 1.5");
         }
         else

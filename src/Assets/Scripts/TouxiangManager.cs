@@ -159,11 +159,8 @@ public class TouxiangManager : MonoBehaviour
         totalTouxiangParent.Find(page+"").GetChild(index-1).Find("unlock").gameObject.SetActive(false);
         totalTouxiangParent.Find(page+"").GetChild(index-1).Find("goldUnlock").gameObject.SetActive(false);
         SelectTouxiang(page, index);
-        if(page == 2)
-        {
-            var imagePos = adTouxiangParent.GetChild(index-1).position;
-            buySelectedBg.position = imagePos;
-        }
+        var imagePos = totalTouxiangParent.Find(page+"").GetChild(index-1).position;
+        buySelectedBg.position = imagePos;
 
         if(page == 3)
         {
