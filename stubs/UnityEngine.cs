@@ -793,6 +793,20 @@ namespace UnityEngine
         public Sprite(string name) { this.name = name; }
     }
 
+    public class Font : Object
+    {
+        public Font(string name) { this.name = name; }
+    }
+
+    public static class Resources
+    {
+        /// <summary>A font that ships with the engine, by its file name.</summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            return (T)(Object)new Font(path);
+        }
+    }
+
     public class AudioClip : Object
     {
         public AudioClip(string name) { this.name = name; }

@@ -55,6 +55,7 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
+        public Font font;
     }
 
     public class Image : Graphic

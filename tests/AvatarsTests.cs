@@ -75,6 +75,7 @@ public class AvatarsTests
         Game.Start();
         Game.Do("tap Canvas/Main/touxiang", "tap " + Pages + "/1/1/Image");
         Assert.Contains("头像未解锁", Game.Show("Canvas/TipPop"));
+        Assert.NotNull(Commands.Find("Canvas/TipPop/tip").GetComponent<Text>().font);
         Assert.Equal(0, PlayerPrefs.GetInt("touxiangIndex"));
 
         Game.Do("tap " + Pages + "/2/3/Image");

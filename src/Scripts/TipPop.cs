@@ -10,6 +10,7 @@ public static class TipPop
     public static void GenerateTip(string tip, float time)
     {
         Text text = new GameObject("tip").AddComponent<Text>();
+        text.font = Resources.GetBuiltinResource<Font>("Arial.ttf");
         text.transform.SetParent(GameObject.Find("Canvas").transform.Find("TipPop"), false);
         text.text = tip;
         text.DOFade(0, 0.5f).SetDelay(time).OnComplete(() =>
