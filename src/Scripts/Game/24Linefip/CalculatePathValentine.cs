@@ -64,7 +64,7 @@ public class CalculatePathValentine : MonoBehaviour
     int GetNnumber(List<Vector3> points)
     {
         float length = 0;
-        for (int i = 0; i < points.Count - 2; i++)
+        for (int i = 0; i < points.Count - 1; i++)
         {
             length += Vector3.Distance(points[i], points[i + 1]);
         }
@@ -147,7 +147,10 @@ public class CalculatePathValentine : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.S))
         {
             DrawLine(index);
-            index++;
+            if (index < 13)
+            {
+                index++;
+            }
         }
     }
 
