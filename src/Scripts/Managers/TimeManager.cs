@@ -22,6 +22,7 @@ public class TimeManager : MonoBehaviour
         if (isPause)
         {
             PlayerPrefs.SetString("offlineTime", UnbiasedTime.Instance.Now().ToBinary().ToString());
+            PlayerPrefs.Save();
         }
     }
 
