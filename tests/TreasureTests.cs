@@ -59,7 +59,12 @@ public class TreasureTests
     public void SuccessFillsOneStepUpToFive(int before, int after)
     {
         Game.Start("treasureFillCount", before);
-        Game.Do("tap Canvas/Main/startGame", "wait 5", "key Alpha1", "wait 10", "tap Canvas/Settle/Success/pointer/back", "wait 3");
+        Game.Do("tap Canvas/Main/startGame", "wait 5", "key Alpha1", "wait 10", "tap Canvas/Settle/Success/pointer/back");
+        for (int frame = 0; frame < 90; frame++)
+        {
+            Game.Do("wait 0.034");
+            Assert.Equal(1f, Fill(before));
+        }
         for (int step = 1; step <= 5; step++)
         {
             Assert.Equal(step <= after ? 1f : 0f, Fill(step));

@@ -110,7 +110,7 @@ public class TreasureManager:MonoBehaviour
             treasureFillCount = 5;
         }
         //进度条动画
-        for (int i = curFillCount; i <= treasureFillCount; i++)
+        for (int i = curFillCount + 1; i <= treasureFillCount; i++)
         {
             if (i != 0)
             {
