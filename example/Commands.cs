@@ -47,10 +47,18 @@ public static class Commands
                 {
                     return "no scroll view at " + arg;
                 }
-                Player.Drag(scroll, float.Parse(arg.Substring(cut + 1), CultureInfo.InvariantCulture));
+                if (!float.TryParse(arg.Substring(cut + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float dx))
+                {
+                    return "not a number: " + arg.Substring(cut + 1);
+                }
+                Player.Drag(scroll, dx);
                 return "";
             case "wait":
-                Player.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                {
+                    return "not a number: " + arg;
+                }
+                Player.Run(seconds);
                 return "";
             case "show":
                 Transform root = Find(arg == "" ? "Canvas" : arg);
@@ -89,7 +97,12 @@ public static class Commands
         foreach (string part in path.Split('/'))
         {
             string[] p = part.Split('#');
-            found = level.Where(t => t.name == p[0]).Skip(p.Length > 1 ? int.Parse(p[1]) - 1 : 0).FirstOrDefault();
+            int nth = 1;
+            if (p.Length > 1 && !int.TryParse(p[1], out nth))
+            {
+                return null;
+            }
+            found = level.Where(t => t.name == p[0]).Skip(nth - 1).FirstOrDefault();
             if (found == null)
             {
                 return null;

@@ -23,7 +23,7 @@ public static class Program
             {
                 Console.WriteLine(output);
             }
-            if (line.Trim() == "quit")
+            if (line.Trim().Split(' ')[0] == "quit")
             {
                 break;
             }
