@@ -417,8 +417,6 @@ public class TouxiangManager : MonoBehaviour
         else
         {
             UnlockTouxiang(1, lockIndexList[0]);
-            var imagePos = goldTouxiangParent.GetChild(lockIndexList[0]-1).position;
-            buySelectedBg.position = imagePos;
         }
         
         buyBtn.interactable = true;
