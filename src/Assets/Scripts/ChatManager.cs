@@ -175,7 +175,7 @@ public class ChatManager : MonoBehaviour
 
     public void StartGameValentine()
     {
-        ShowLoadValenTine();
+        ShowLoadValentine();
 
         chatType = "valentineLevel";
         
@@ -618,23 +618,23 @@ public class ChatManager : MonoBehaviour
 
     string CheckLie(TextMeshProUGUI text)
     {
-        string[] splitDate = text.text.Split('_');
-        if (splitDate.Length == 2)
+        string[] splitData = text.text.Split('_');
+        if (splitData.Length == 2)
         {
-            if (splitDate[1] == "lie")
+            if (splitData[1] == "lie")
             {
-                text.text = splitDate[0] + "(说谎)";
+                text.text = splitData[0] + "(说谎)";
             }
             else
             {
-                text.text = splitDate[0];
+                text.text = splitData[0];
             }
         }
         else
         {
-            text.text = splitDate[0];
+            text.text = splitData[0];
         }
-        return splitDate[0];
+        return splitData[0];
     }
 
 
@@ -856,7 +856,7 @@ public class ChatManager : MonoBehaviour
         });
     }
 
-    void ShowLoadValenTine()
+    void ShowLoadValentine()
     {
         int level = PlayerPrefs.GetInt("valentineLevel", 1);
 

@@ -164,11 +164,11 @@ public class SettleManager : MonoBehaviour
                     TTADManager.Instance.RewardFinish += ()=>
                     {
                         TTADManager.Instance.AdShowEnd(1, "解锁关卡头像", "", "success");
-                        int pp = GetSettleTouxiangIndex() + 1;
+                        int nextIndex = GetSettleTouxiangIndex() + 1;
                         TouxiangManager.Instance.UnlockLevelTouxiang(GetSettleTouxiangIndex());
                         ShowUnlockFinish();
-                        if (pp > 9) { pp = 1; }
-                        PlayerPrefs.SetInt("settleTouxiangIndex", pp);
+                        if (nextIndex > 9) { nextIndex = 1; }
+                        PlayerPrefs.SetInt("settleTouxiangIndex", nextIndex);
                     };
                     if (PlayerPrefs.GetInt("noAd", 1) == 2)
                     {
@@ -185,9 +185,9 @@ public class SettleManager : MonoBehaviour
         backBtn.onClick.AddListener(
             () => {
                 SettingManager.Instance.ButtonClickHaptic();
-                int pp = GetSettleTouxiangIndex() + 1;
-                if (pp > 9) { pp = 1; }
-                PlayerPrefs.SetInt("settleTouxiangIndex", pp);
+                int nextIndex = GetSettleTouxiangIndex() + 1;
+                if (nextIndex > 9) { nextIndex = 1; }
+                PlayerPrefs.SetInt("settleTouxiangIndex", nextIndex);
                 GoNext();
             }
         );

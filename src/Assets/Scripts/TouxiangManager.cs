@@ -311,9 +311,9 @@ public class TouxiangManager : MonoBehaviour
             });
         }
 
-        int cantUnlockCount = 1;
+        int canUnlockCount = 1;
 
-        for(int i = 0; i < cantUnlockCount; i++)
+        for(int i = 0; i < canUnlockCount; i++)
         {
             var child = limitedTouxiangParent.GetChild(i);
             child.Find("Image").GetComponent<Image>().sprite = limitedSprites[i];
@@ -339,7 +339,7 @@ public class TouxiangManager : MonoBehaviour
             });
         }
 
-        for(int i = cantUnlockCount; i < limitedTouxiangParent.childCount; i++)
+        for(int i = canUnlockCount; i < limitedTouxiangParent.childCount; i++)
         {
             var child = limitedTouxiangParent.GetChild(i);
             child.Find("Image").GetComponent<Image>().sprite = waitSprite;

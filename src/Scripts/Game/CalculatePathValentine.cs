@@ -27,7 +27,7 @@ public class CalculatePathValentine : MonoBehaviour
 
     void GetPathPoints(List<Vector3> points)
     {
-        int number = GetNnumber(points);
+        int number = GetPointNumber(points);
         for (int i = 0; i <= number; i++)
         {
             Pathpoints.Add(GetPoint(points, number, i));
@@ -61,7 +61,7 @@ public class CalculatePathValentine : MonoBehaviour
         return tempPoint;
     }
 
-    int GetNnumber(List<Vector3> points)
+    int GetPointNumber(List<Vector3> points)
     {
         float length = 0;
         for (int i = 0; i < points.Count - 1; i++)

@@ -353,7 +353,7 @@ public class TTADManager : MonoBehaviour
             Instance.LoadFullScreenVideoAd();
             Instance.InitInfo();
             Instance.LoadStrategySplashAd();
-            Instance.LoadNativeBannnerAd();
+            Instance.LoadNativeBannerAd();
             Instance.lightGameSDK.SetAntiAddictionGlobalCallback(new LGAntiAddiGlobalCallback());
             Instance.lightGameSDK.SetPrivacyPolicyCallback(
                 new LGPrivacyPolicyCallback());
@@ -863,7 +863,7 @@ public class TTADManager : MonoBehaviour
         _mediationRewardVideoAd = null;
     }
 
-    private void LoadNativeBannnerAd()
+    private void LoadNativeBannerAd()
     {
         if (lgNativeBannerAdObj != null)
         {
