@@ -49,13 +49,12 @@ public class FlyGold : MonoBehaviour
 
     void GenerateFlyGoldWithPos(Vector3 goldPo,float offsetV3X,Transform tarPos)
     {
-        Vector3 position = goldPo;
         float y = UnityEngine.Random.Range(-3.5f,-2.5f);
         float time = UnityEngine.Random.Range(.1f, 1f);
         Vector3 rotation = flyGold.rotation.eulerAngles + new Vector3(0, 0,UnityEngine.Random.Range(0, 360));
         
-        Transform flygold = Instantiate(flyGold, position, Quaternion.Euler(rotation), transform);
-        Vector3 v3 = tarPos.position - position;
+        Transform flygold = Instantiate(flyGold, goldPo, Quaternion.Euler(rotation), transform);
+        Vector3 v3 = tarPos.position - goldPo;
         Vector3 v3Offset = new Vector3(offsetV3X, y, 0);
         flygold.DOBlendableMoveBy(v3 - v3Offset, UnityEngine.Random.Range(1.5f, 2.5f)).OnComplete(delegate () { Destroy(flygold.gameObject);}).SetEase(Ease.InOutQuart) ;
         flygold.DOBlendableMoveBy(v3Offset, time);
@@ -65,7 +64,7 @@ public class FlyGold : MonoBehaviour
     IEnumerator GoldUpAnima(int count,float time)
     {
         yield return new WaitForSeconds(time);
-        Transform up = Instantiate(goldUp, transform).transform;
+        Transform up = Instantiate(goldUp, transform);
         up.position = targetPos.position;
         up.DOLocalMove(up.localPosition + Vector3.up * 50, 2).OnComplete(delegate () {Destroy(up.gameObject); } );
         up.GetComponentInChildren<Image>().DOFade(0, .5f).SetDelay(1.5f);

@@ -530,15 +530,12 @@ public class SettleManager : MonoBehaviour
 
     int GetReward(bool miniGame)
     {
-        int probe = 10;
-
-        return probe;
+        return 10;
     }
 
     float GetFillPercent(bool miniGame)
     {
-        float probe = 0.18f;
-        return probe;
+        return 0.18f;
     }
 
 

@@ -99,8 +99,7 @@ public class CalculatePathValentine : MonoBehaviour
         List<Vector3> linePoints1 = new List<Vector3>();
         List<Vector3> linePoints2 = new List<Vector3>();
         float[] scale = new float[13] { 0, 0.079f, 0.142f, 0.278f, 0.360f, 0.42f, 0.5f, 0.6f, 0.65f, 0.74f, 0.845f, 0.92f, 1f };
-        int level = curLevel;
-        int lineLength = (int)(scale[level - 1] * Pathpoints.Count);
+        int lineLength = (int)(scale[curLevel - 1] * Pathpoints.Count);
         for (int i = 0; i < lineLength; i++)
         {
             linePoints1.Add(Pathpoints[i]);

@@ -646,18 +646,16 @@ public class TTADManager : MonoBehaviour
     public void StartPlay(string type, string name)
     {
         var lev = PlayerPrefs.GetInt("level", 1);
-        var levelType = type;
         LGLogManager.OnEventV3("gt_start_play",
             "{\"levelIndex\":" + lev + ",\"levelType\":\"" +
-            levelType + "\",\"targetName\":\"" + name + "\"}");
+            type + "\",\"targetName\":\"" + name + "\"}");
     }
 
     public void EndPlay(string type, string result)
     {
         var lev = PlayerPrefs.GetInt("level", 1);
-        var levelType = type;
         LGLogManager.OnEventV3("gt_end_play",
-            "{\"levelIndex\":" + lev + ",\"levelType\":\"" + levelType +
+            "{\"levelIndex\":" + lev + ",\"levelType\":\"" + type +
             "\",\"result\":\"" + result + "\"}");
     }
 
