@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 14: rewarded and full-screen ads, splash, native banner, cross-promotion, analytics, key N.
+// Rewarded and full-screen ads, splash, native banner, cross-promotion, analytics, key N.
 public class AdsTests
 {
     const string AdBtn = "tap Canvas/powerPop/content/AdBtn";

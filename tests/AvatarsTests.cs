@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 8: the avatars screen: pages, buying gold avatars, ad avatars, selecting one, the level-3 guide.
+// The avatars screen: pages, buying gold avatars, ad avatars, selecting one, the level-3 guide.
 public class AvatarsTests
 {
     const string Pages = "Canvas/Touxiang/Scroll View/Viewport/Content";

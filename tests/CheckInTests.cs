@@ -3,7 +3,7 @@ using System.Diagnostics;
 using UnityEngine;
 using Xunit;
 
-// Job 12: the daily check-in, with the network time from stubs/timeserver.py.
+// The daily check-in, with the network time from stubs/timeserver.py.
 public class CheckInTests : IDisposable
 {
     const string Day = "Canvas/checkInPop/content/day";

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 7: the friends list, its unlock ways, the friends' chats and intimacy, the guide and the level friends.
+// The friends list, its unlock ways, the friends' chats and intimacy, the guide and the level friends.
 public class FriendsTests
 {
     // The cells, newest first: 晚晚, 莎莎, 小黑, 小白, 冰冰.

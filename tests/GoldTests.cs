@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 15: gold shown in units on the screens, coins flying with "+N", key M.
+// Gold shown in units on the screens, coins flying with "+N", key M.
 public class GoldTests
 {
     [Fact]

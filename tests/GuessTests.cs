@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 6: the guess mini-game after levels 2 and 4.
+// The guess mini-game after levels 2 and 4.
 public class GuessTests
 {
     const string Guess = "Canvas/Chat/GuessGo(Clone)";

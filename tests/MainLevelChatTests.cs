@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 2: a main level's chat, from startGame through the replies to its end.
+// A main level's chat, from startGame through the replies to its end.
 public class MainLevelChatTests
 {
     [Fact]

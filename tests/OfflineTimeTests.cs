@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 16: the time of leaving kept on quit and pause; FormatTime for the power countdown.
+// The time of leaving kept on quit and pause; FormatTime for the power countdown.
 public class OfflineTimeTests
 {
     static DateTime Left()

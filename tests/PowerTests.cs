@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 10: power on Main, its rise with time, the power pop, the free and the ad charge, "go play".
+// Power on Main, its rise with time, the power pop, the free and the ad charge, "go play".
 public class PowerTests
 {
     const string Pop = "Canvas/powerPop/content/";

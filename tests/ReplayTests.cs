@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 5: replaying a passed level from its point on the main map.
+// Replaying a passed level from its point on the main map.
 public class ReplayTests
 {
     [Fact]

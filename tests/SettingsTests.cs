@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 11: the settings page: music, haptics, its links, opened from every screen that has its button.
+// The settings page: music, haptics, its links, opened from every screen that has its button.
 public class SettingsTests
 {
     const string Content = "Canvas/Setting/content/";

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 4: the settle screen after a main level's fail.
+// The settle screen after a main level's fail.
 public class SettleFailTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using UnityEngine;
 using Xunit;
 
-// Job 3: the settle screen after a main level's success.
+// The settle screen after a main level's success.
 public class SettleSuccessTests
 {
     /// <summary>Starts the current level from Main, picks the replies by key and waits for the settle screen.</summary>

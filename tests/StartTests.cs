@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 1: MainManager starts every manager; the main screen, the ad SDK and the music come up.
+// MainManager starts every manager; the main screen, the ad SDK and the music come up.
 public class StartTests
 {
     [Fact]

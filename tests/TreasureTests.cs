@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 9: the treasure chest on Main: one step a success, shakes while closed, opens by ad when full.
+// The treasure chest on Main: one step a success, shakes while closed, opens by ad when full.
 public class TreasureTests
 {
     const string Chest = "Canvas/Main/Treasure";

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 13: the Valentine map, its path, its levels played with the limited avatar, the avatar for level 12.
+// The Valentine map, its path, its levels played with the limited avatar, the avatar for level 12.
 public class ValentineTests
 {
     static int Line(string name)
